@@ -427,17 +427,17 @@ namespace DradeTo
         /// <param name="pb">Fortschrittsanzeige</param>
         public void GetASfromSD(string path, System.DateTime start, System.DateTime ende, ToolStripProgressBar pb)
         {
-            // One file set per day. The loop runs T.Days times starting at start, so for start 1
-            // March and ende 4 March it reads 1, 2 and 3 March.
+            // One file set per day. The loop runs T.Days + 1 times starting at start, so for start
+            // 1 March and ende 4 March it reads 1, 2, 3 and 4 March.
             TimeSpan T = ende - start;
             System.DateTime dts=start;
             pb.Minimum = 0;
-            // Progress values run from 0 to T.Days - 1, within this range.
+            // Progress values run from 0 to T.Days, within this range.
             pb.Maximum = T.Days;
             // Both lists are rebuilt on every call; results of an earlier scan are discarded.
             ASListe.Clear();
             ASallListe.Clear();
-            for (int j = 0;  j < T.Days; j++)
+            for (int j = 0;  j <= T.Days; j++)
             {
                 // Builds yyyyMMdd with zero padding, e.g. 5 March 2011 gives "20110305", matching
                 // the file names.
