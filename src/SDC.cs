@@ -163,7 +163,7 @@ namespace DradeTo
             if (File.Exists(path))
             {
                 // Each log record is 16 bytes: time 4, type 1, id 1, padding 2, value 4, filler 4.
-                FileStream fs = new FileStream(path, FileMode.Open);
+                FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
                 BinaryReader r = new BinaryReader(fs);
                 do
                 {
@@ -227,7 +227,7 @@ namespace DradeTo
             {
                 // Each container record is 32 bytes: 4 single bytes, a 20-char name, 1 standard
                 // flag, 1 padding, 2 position, 4 filler.
-                FileStream fs = new FileStream(filename, FileMode.Open);
+                FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
                 BinaryReader r = new BinaryReader(fs);
                 do
                 {
@@ -300,7 +300,7 @@ namespace DradeTo
             {
                 // The statistics file starts with the same 32-byte container records that
                 // GetStatPrefix reads; they must be skipped before the hourly data.
-                FileStream fs = new FileStream(filename, FileMode.Open);
+                FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
                 BinaryReader r = new BinaryReader(fs);
                 //Container-Einträge überspringen
                 do
