@@ -33,13 +33,6 @@ namespace DradeTo.Tests
                 body(w);
         }
 
-        // Hält die Datei offen und erlaubt anderen nur das Lesen, wie eine schreibgeschützte Karte:
-        // root darf sonst auch schreibgeschützte Dateien zum Schreiben öffnen.
-        static FileStream ReadOnly(string file)
-        {
-            return new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read);
-        }
-
         static void Log(BinaryWriter w, uint time, byte type, byte id, float value)
         {
             w.Write(time); w.Write(type); w.Write(id); w.Write((ushort)0); w.Write(value); w.Write(0u);
@@ -75,7 +68,9 @@ namespace DradeTo.Tests
         {
             Write(log + "\\2011\\20110301.dat", w => { Log(w, 3661, 1, 2, 21.5f); Log(w, 7200, 3, 4, -1.25f); });
 
-            using (ReadOnly(log + "\\2011\\20110301.dat"))
+            // OpenRead lässt anderen nur das Lesen, wie eine schreibgeschützte Karte (root dürfte
+            // sonst auch schreibgeschützte Dateien zum Schreiben öffnen).
+            using (File.OpenRead(log + "\\2011\\20110301.dat"))
                 sdc.GetLogData(log, "20110301");
 
             Assert.Equal(2, sdc.logData.Count);
@@ -89,7 +84,7 @@ namespace DradeTo.Tests
         {
             Sta("20110301", new[] { "Temperatur", "Heizung" }, w => Prefix(w, 0, 3, "danach"));
 
-            using (ReadOnly(log + "\\2011\\20110301.sta"))
+            using (File.OpenRead(log + "\\2011\\20110301.sta"))
                 sdc.GetStatPrefix(log, "20110301");
 
             Assert.Equal(2, sdc.statPrefix.Count);
@@ -110,7 +105,7 @@ namespace DradeTo.Tests
                 Hour(w, 3, 0, 9f, 9f, 9f);
             });
 
-            using (ReadOnly(log + "\\2011\\20110301.sta"))
+            using (File.OpenRead(log + "\\2011\\20110301.sta"))
                 sdc.GetStatData(log, "20110301");
 
             Assert.Equal(2, sdc.statData.Count);
