@@ -311,10 +311,10 @@ namespace DradeTo
                         // offset 2, the number field, so a 0 here is the same end marker
                         // GetStatPrefix uses.
                         r.ReadBytes(2);
-                        byte id = r.ReadByte(); //1 Byte
+                        byte number = r.ReadByte(); //1 Byte
                         r.ReadBytes(29);
 
-                        if (id==0)
+                        if (number==0)
                             end = true;
                     }
                     catch (System.Exception) //Dateiende oder Datei beschädigt
